@@ -9,12 +9,13 @@ using Cosmos.Serialization;
 using Cosmos.Serialization.Newtonsoft;
 using Cosmos.Serialization.Xml;
 using RestSharp;
+using DataFormat = Cosmos.Comet.DataFormat;
 
 /// <summary>
 /// Wraps one HTTP reply and reads it as a CometResult envelope when a data format is set; with
 /// DataFormat.None the body is left raw and read only on unwrap.
 /// </summary>
-public class CometResponse<T> : ICometResponse<T>
+public class CometResponse<T> : ICometResponse<T>, ICometResultAccessor<T>, ICometResultUnwrapOps<T>
 {
     private CometContext _context;
     private readonly RestResponse _response;
@@ -25,8 +26,8 @@ public class CometResponse<T> : ICometResponse<T>
     /// </summary>
     private readonly bool _success;
     /// <summary>
-    /// True when a data format was set (Xml, Json or Custom) and the body was treated as a
-    /// CometResult envelope; Unwrap then reads Result instead of the raw content.
+    /// True when a data format was set (Xml, Json or Custom) and a CometResult envelope was read
+    /// from the body; Unwrap then reads Result instead of the raw content.
     /// </summary>
     private readonly bool _generic;
     private List<string> _rawContentEncoding;
@@ -51,7 +52,7 @@ public class CometResponse<T> : ICometResponse<T>
                 _success = Try.Create(r => r.Content.FromXml<CometResult<T>>(), response).GetSafeValueOut(out var result)
                                   .IsSuccess.IfFalseThenInvoke(() => TryDeserializeWith(response, out result, _serializer)) &&
                            result?.Success == true;
-                _generic = true;
+                _generic = result is not null;
                 Result = result;
                 break;
 
@@ -60,7 +61,7 @@ public class CometResponse<T> : ICometResponse<T>
                                   .GetSafeValueOut(out result)
                                   .IsSuccess.IfFalseThenInvoke(() => TryDeserializeWith(response, out result, _serializer)) &&
                            result?.Success == true;
-                _generic = true;
+                _generic = result is not null;
                 Result = result;
                 break;
 
@@ -83,7 +84,7 @@ public class CometResponse<T> : ICometResponse<T>
                 _success = Try.Create(r => converter.Convert<T>(r), response).GetSafeValueOut(out result).IsSuccess
                                   .IfFalseThenInvoke(() => TryDeserializeWith(response, out result, _serializer)) &&
                            result?.Success == true;
-                _generic = true;
+                _generic = result is not null;
                 Result = result;
                 break;
 
@@ -135,7 +136,7 @@ public class CometResponse<T> : ICometResponse<T>
     {
         if (_success && _generic) return Result.Data;
         if (_success) return _serializer.Deserialize<T>(RawContent);
-        // Reached when a data format was set but _success is false; this path reads ErrorType and
+        // Reached when an envelope was read but _success is false; this path reads ErrorType and
         // ErrorMessage from Result.
         if (_generic) throw new CometSdkRuntimeException(Result.ErrorType, Result.ErrorMessage, "COMET_SDK");
         throw new CometSdkRuntimeException(1009L, _response.ErrorMessage, "COMET_SDK", _response.ErrorException);

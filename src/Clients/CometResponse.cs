@@ -124,7 +124,7 @@ public class CometResponse : ICometResponse, ICometResultAccessor, ICometResultU
         if (Result is null)
         {
             throw new CometSdkRuntimeException(1009, this._response.ErrorMessage!,
-                exception: this._response.ErrorException);
+                "COMET_SDK", this._response.ErrorException);
         }
         else
         {

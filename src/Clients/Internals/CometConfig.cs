@@ -8,7 +8,7 @@ using RestSharp;
 /// <summary>
 /// Settings shared by every worker the pool creates from this instance.
 /// </summary>
-internal class CometConfig
+public class CometConfig
 {
     private static readonly IObjectSerializer DefaultFallbackConvertHandler;
     public string                             BaseUrl         { get; set; }

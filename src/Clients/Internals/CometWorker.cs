@@ -36,7 +36,7 @@ internal class CometWorker
 
     public void Execute(CometContext context)
     {
-        // Must run before NewRequest, which copies both writers from the context.
+        // Must run before NewRequest, which copies the one writer left on the context.
         FixedContext(context);
 
         var request = NewRequest(context);
@@ -145,7 +145,7 @@ internal class CometWorker
         if (config.WaitInterval is { } valueList && valueList.Any())
         {
             return policy.WaitAndRetry(valueList.Select(TimeSpan.FromMilliseconds),
-                                       (e, _, c) => { config.RetryCallback?.Invoke(e.Exception, c.Count); });
+                                       (e, _, c, _) => { config.RetryCallback?.Invoke(e.Exception, c); });
         }
 
         // Retries immediately with no delay; the callback gets the 1-based retry count.
@@ -159,7 +159,7 @@ internal class CometWorker
         if (config.WaitInterval is { } valueList && valueList.Any())
         {
             return policy.WaitAndRetryAsync(valueList.Select(TimeSpan.FromMilliseconds),
-                                            (e, _, c) => { config.RetryCallback?.Invoke(e.Exception, c.Count); });
+                                            (e, _, c, _) => { config.RetryCallback?.Invoke(e.Exception, c); });
         }
 
         return policy.RetryAsync(config.RetryTimes ?? 5,
@@ -180,11 +180,11 @@ internal class CometWorker
 
     private static RestRequest NewRequest(CometContext context)
     {
-        return new RestRequest(context.Request.ApiResource, context.Request.Method.X())
-        {
-            ResponseWriter         = context.ResponseWriter,
-            AdvancedResponseWriter = context.AdvancedResponseWriter
-        };
+        // RestSharp refuses a second writer once one is set, so only the one FixedContext left is
+        // set.
+        return context.ResponseWriter is not null
+            ? new RestRequest(context.Request.ApiResource, context.Request.Method.X()) { ResponseWriter = context.ResponseWriter }
+            : new RestRequest(context.Request.ApiResource, context.Request.Method.X()) { AdvancedResponseWriter = context.AdvancedResponseWriter };
     }
 
     private static CometResponse NewResponse(RestResponse response, CometContext context)
