@@ -30,17 +30,18 @@ public class CosmosException : Exception
 
 public class TryResult<T>
 {
-    private readonly T _value;
-
     internal TryResult(T value, bool isSuccess)
     {
-        _value = value;
+        Value = value;
         IsSuccess = isSuccess;
     }
 
     public bool IsSuccess { get; }
 
-    public T GetSafeValue() => IsSuccess ? _value : default;
+    /// <summary>
+    /// A failed result holds the default value.
+    /// </summary>
+    public T GetSafeValue() => Value;
 
     public bool TryGetValue(out T value)
     {
@@ -48,7 +49,7 @@ public class TryResult<T>
         return IsSuccess;
     }
 
-    internal T Value => _value;
+    internal T Value { get; }
 }
 
 public static class Try
