@@ -176,6 +176,15 @@ public class ClientJobTests : IClassFixture<EchoFixture>
         using var executor = client.GetExecutor("switched", "acme");
 
         Assert.Equal("/tenants/acme", executor.ExecutePayload<Echo>(CometParams.New()).Unwrap().Path);
+
+        client.AddDefinition("written", new SupplyingDefinition { Method = RequestMethod.Get, ResourceSwitcher = definition.ResourceSwitcher });
+        using var written = client.GetExecutor("written", "acme");
+        Assert.Equal("supplied", written.Execute(CometParams.New()).RawContent);
+    }
+
+    private class SupplyingDefinition : CometDefinition
+    {
+        public SupplyingDefinition() => SetAdvancedResponseWriter(_ => new RestResponse { Content = "supplied" });
     }
 
     private List<int> RetriesHeardOnRefusedConnection(Action<CometConfig> change)

@@ -25,6 +25,7 @@ public class ResponseRuleTests
 
         var unreadable = new CometResponse<string>(Completed("<nope"), Context(DataFormat.Json), new NewtonsoftJsonSerializer());
         Assert.True(unreadable.HasError());
+        Assert.Equal(1009, Assert.Throws<CometSdkRuntimeException>(unreadable.Unwrap).ErrorType);
     }
 
     [Fact]

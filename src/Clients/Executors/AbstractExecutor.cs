@@ -30,6 +30,8 @@ namespace Cosmos.Comet.Clients.Executors
 
         private ObjectPayload<CometWorker> Payload { get; set; }
 
+        private readonly object _payloadLock = new();
+
         internal void SetObjectPayloadFactory(Func<ObjectPayload<CometWorker>> factory)
         {
             _factory = factory ?? throw new ArgumentNullException(nameof(factory));
@@ -71,13 +73,15 @@ namespace Cosmos.Comet.Clients.Executors
             ApiResource = definition.ResourceSwitcher.Switch(switcherCondition);
             DataFormat = definition.DataFormat;
             _validator = definition.Validate;
-            // Unlike the other overload, this context carries no response writers from the
-            // definition; only writers passed in the params get merged.
+            // As in the other overload, the context carries the definition's writer, and writers
+            // passed in the params get merged after it.
             _contextFactory = () => new CometContext
             {
                 Request = CometRequest.From(ApiResource, Method, DataFormat),
                 AdditionalPreOperations = definition.AdditionalOperations,
-                CustomDataFormatConverterType = definition.CustomDataFormatConverterType
+                CustomDataFormatConverterType = definition.CustomDataFormatConverterType,
+                ResponseWriter = definition.GetResponseWriter(),
+                AdvancedResponseWriter = definition.GetAdvancedResponseWriter()
             };
         }
 
@@ -102,9 +106,8 @@ namespace Cosmos.Comet.Clients.Executors
 
             CometWorker worker;
             // The payload is taken from the factory on first use and then kept for the executor's
-            // lifetime; this check-and-assign is not synchronised, so concurrent first calls may
-            // each create one.
-            Payload ??= _factory();
+            // lifetime; the lock lets concurrent first calls take only one.
+            lock (_payloadLock) Payload ??= _factory();
             worker = Payload.Value;
             using var context = _contextFactory();
             // Per-call operations are merged after the definition's own, in this order: request
@@ -131,7 +134,7 @@ namespace Cosmos.Comet.Clients.Executors
             }
 
             CometWorker worker;
-            Payload ??= _factory();
+            lock (_payloadLock) Payload ??= _factory();
             worker = Payload.Value;
             using var context = _contextFactory();
             context.MergeAdditionalPreOperations(@params.RequestConfigure);
@@ -153,7 +156,7 @@ namespace Cosmos.Comet.Clients.Executors
             }
 
             CometWorker worker;
-            Payload ??= _factory();
+            lock (_payloadLock) Payload ??= _factory();
             worker = Payload.Value;
             using var context = _contextFactory();
             context.MergeAdditionalPreOperations(@params.RequestConfigure);
@@ -177,7 +180,7 @@ namespace Cosmos.Comet.Clients.Executors
             }
 
             CometWorker worker;
-            Payload ??= _factory();
+            lock (_payloadLock) Payload ??= _factory();
             worker = Payload.Value;
             using var context = _contextFactory();
             context.MergeAdditionalPreOperations(@params.RequestConfigure);
@@ -199,7 +202,7 @@ namespace Cosmos.Comet.Clients.Executors
             }
 
             CometWorker worker;
-            Payload ??= _factory();
+            lock (_payloadLock) Payload ??= _factory();
             worker = Payload.Value;
             using var context = _contextFactory();
             context.MergeAdditionalPreOperations(@params.RequestConfigure);
@@ -225,7 +228,7 @@ namespace Cosmos.Comet.Clients.Executors
             }
 
             CometWorker worker;
-            Payload ??= _factory();
+            lock (_payloadLock) Payload ??= _factory();
             worker = Payload.Value;
             using var context = _contextFactory();
             context.MergeAdditionalPreOperations(@params.RequestConfigure);
