@@ -8,7 +8,7 @@ internal static class CometDataFormatExtensions
     /// <summary>
     /// Custom has no RestSharp counterpart, so it throws here along with any undefined value.
     /// </summary>
-    public static RestSharp.DataFormat X(this DataFormat format)
+    public static RestSharp.DataFormat ToRestSharpDataFormat(this DataFormat format)
     {
         return format switch
         {

@@ -7,7 +7,7 @@ internal static class CometMethodExtensions
     /// <summary>
     /// Maps to RestSharp's verb; any value outside the listed nine throws.
     /// </summary>
-    public static RestSharp.Method X(this RequestMethod method)
+    public static RestSharp.Method ToRestSharpMethod(this RequestMethod method)
     {
         return method switch
         {

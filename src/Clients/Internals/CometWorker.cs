@@ -183,8 +183,8 @@ internal class CometWorker
         // RestSharp refuses a second writer once one is set, so only the one FixedContext left is
         // set.
         return context.ResponseWriter is not null
-            ? new RestRequest(context.Request.ApiResource, context.Request.Method.X()) { ResponseWriter = context.ResponseWriter }
-            : new RestRequest(context.Request.ApiResource, context.Request.Method.X()) { AdvancedResponseWriter = context.AdvancedResponseWriter };
+            ? new RestRequest(context.Request.ApiResource, context.Request.Method.ToRestSharpMethod()) { ResponseWriter = context.ResponseWriter }
+            : new RestRequest(context.Request.ApiResource, context.Request.Method.ToRestSharpMethod()) { AdvancedResponseWriter = context.AdvancedResponseWriter };
     }
 
     private static CometResponse NewResponse(RestResponse response, CometContext context)
