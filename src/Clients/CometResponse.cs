@@ -57,7 +57,7 @@ public class CometResponse : ICometResponse, ICometResultAccessor, ICometResultU
                     if (context.CustomDataFormatConverterType is null)
                     {
                         throw new CometSdkRuntimeException(1011,
-                            $"Custom Data Format Converter not defined");
+                            "Custom Data Format Converter not defined");
                     }
 
                     var converter =
@@ -66,13 +66,11 @@ public class CometResponse : ICometResponse, ICometResultAccessor, ICometResultU
                     if (converter is null)
                     {
                         throw new CometSdkRuntimeException(1012,
-                            $"Custom Data Format Converter is not registered.");
+                            "Custom Data Format Converter is not registered.");
                     }
 
-                    // When the converter returns something other than CometResult, the as cast
-                    // gives null, and the response counts as a failure with no Result.
                     _success =
-                        Cosmos.Exceptions.Try.Create(r => converter.Convert(r) as CometResult, response)
+                        Cosmos.Exceptions.Try.Create(r => converter.Convert(r), response)
                                  .GetSafeValueOut<CometResult>(out var customResult, null).IsSuccess
                         && (customResult?.Success ?? false);
                     this.Result = customResult;
@@ -195,8 +193,7 @@ public class CometResponse : ICometResponse, ICometResultAccessor, ICometResultU
 
     public bool HasWarning()
     {
-        var v = this.Result?.WarningMessage;
-        return !string.IsNullOrWhiteSpace(v);
+        return !string.IsNullOrWhiteSpace(this.Result?.WarningMessage);
     }
 
     /// <summary>

@@ -104,11 +104,10 @@ namespace Cosmos.Comet.Clients.Executors
                 throw new ArgumentException(@params.ErrorMessage.ToString());
             }
 
-            CometWorker worker;
             // The payload is taken from the factory on first use and then kept for the executor's
             // lifetime; the lock lets concurrent first calls take only one.
             lock (_payloadLock) Payload ??= _factory();
-            worker = Payload.Value;
+            var worker = Payload.Value;
             using var context = _contextFactory();
             // Per-call operations are merged after the definition's own, in this order: request
             // setup, then stream writer, then advanced writer.
@@ -133,9 +132,8 @@ namespace Cosmos.Comet.Clients.Executors
                 throw new ArgumentException(@params.ErrorMessage.ToString());
             }
 
-            CometWorker worker;
             lock (_payloadLock) Payload ??= _factory();
-            worker = Payload.Value;
+            var worker = Payload.Value;
             using var context = _contextFactory();
             context.MergeAdditionalPreOperations(@params.RequestConfigure);
             context.MergeAdditionalPreOperations(@params.ResponseWriter);
@@ -155,9 +153,8 @@ namespace Cosmos.Comet.Clients.Executors
                 throw new ArgumentException(@params.ErrorMessage.ToString());
             }
 
-            CometWorker worker;
             lock (_payloadLock) Payload ??= _factory();
-            worker = Payload.Value;
+            var worker = Payload.Value;
             using var context = _contextFactory();
             context.MergeAdditionalPreOperations(@params.RequestConfigure);
             context.MergeAdditionalPreOperations(@params.ResponseWriter);
@@ -179,9 +176,8 @@ namespace Cosmos.Comet.Clients.Executors
                 throw new ArgumentException(@params.ErrorMessage.ToString());
             }
 
-            CometWorker worker;
             lock (_payloadLock) Payload ??= _factory();
-            worker = Payload.Value;
+            var worker = Payload.Value;
             using var context = _contextFactory();
             context.MergeAdditionalPreOperations(@params.RequestConfigure);
             context.MergeAdditionalPreOperations(@params.ResponseWriter);
@@ -201,9 +197,8 @@ namespace Cosmos.Comet.Clients.Executors
                 throw new ArgumentException(@params.ErrorMessage.ToString());
             }
 
-            CometWorker worker;
             lock (_payloadLock) Payload ??= _factory();
-            worker = Payload.Value;
+            var worker = Payload.Value;
             using var context = _contextFactory();
             context.MergeAdditionalPreOperations(@params.RequestConfigure);
             context.MergeAdditionalPreOperations(@params.ResponseWriter);
@@ -227,9 +222,8 @@ namespace Cosmos.Comet.Clients.Executors
                 throw new ArgumentException(@params.ErrorMessage.ToString());
             }
 
-            CometWorker worker;
             lock (_payloadLock) Payload ??= _factory();
-            worker = Payload.Value;
+            var worker = Payload.Value;
             using var context = _contextFactory();
             context.MergeAdditionalPreOperations(@params.RequestConfigure);
             context.MergeAdditionalPreOperations(@params.ResponseWriter);

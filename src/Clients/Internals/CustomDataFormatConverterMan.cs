@@ -24,19 +24,16 @@ internal static class CustomDataFormatConverterMan
     {
         converter.Require(nameof(converter));
 
-        var t = typeof(TConvert);
         // The key is the generic type argument, not the runtime type; a duplicate type returns
         // false and keeps the first converter.
-        return Converters.TryAdd(t, converter);
+        return Converters.TryAdd(typeof(TConvert), converter);
     }
 
     public static ICustomDataFormatConverter Resolve<TConvert>()
     where TConvert : class, ICustomDataFormatConverter
     {
-        var t = typeof(TConvert);
-
         // An unregistered type gives null, not an exception.
-        return !Converters.TryGetValue(t, out var converter) ? default : converter;
+        return !Converters.TryGetValue(typeof(TConvert), out var converter) ? default : converter;
     }
 
     public static ICustomDataFormatConverter Resolve(Type type)
